@@ -110,13 +110,14 @@ namespace Tlumach.Base
         }
 
         /// <summary>
-        /// Builds a configuration from the settings that a parser's own reading code gives, with
-        /// the locale files under "translations." keys.
+        /// Reads a configuration file with the parser's own reading code: its settings are keys,
+        /// with the locale files under "translations." keys.
         /// </summary>
-        protected static TranslationConfiguration ConfigurationFromSettings(Translation settings)
+        protected TranslationConfiguration ReadConfiguration(string path)
         {
             TranslationConfiguration configuration = new TranslationConfiguration();
-            foreach (KeyValuePair<string, TranslationEntry> setting in settings)
+            // Settings are texts as written, so no escapes are resolved in them
+            foreach (KeyValuePair<string, TranslationEntry> setting in LoadTranslation(File.ReadAllText(path), null, null)!)
             {
                 string value = setting.Value.Text;
                 switch (setting.Key.ToLowerInvariant())
