@@ -97,6 +97,22 @@ namespace Tlumach.Base
         }
 
         /// <summary>
+        /// The index of the locale that a culture selects among locale names: the first for no
+        /// culture, else the one named as the culture, else as its language (case ignored); -1
+        /// for none.
+        /// </summary>
+        protected static int SelectLocale(List<string> locales, CultureInfo? culture)
+        {
+            if (culture is null)
+            {
+                return locales.Count > 0 ? 0 : -1;
+            }
+
+            int index = locales.FindIndex(l => l.Equals(culture.Name, StringComparison.OrdinalIgnoreCase));
+            return index >= 0 ? index : locales.FindIndex(l => l.Equals(culture.TwoLetterISOLanguageName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
         /// Makes an entry from a text as written, resolving its escapes in the escaping modes.
         /// </summary>
         protected static TranslationEntry CreateEntry(string key, string text, TextFormat? textProcessingMode, (int Line, int Column) position)
