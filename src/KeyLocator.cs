@@ -54,12 +54,6 @@ namespace Tlumach.Validation
                 BaseParser.PopulateKeyLocations = true;
                 translation = parser.LoadTranslation(content, culture, textProcessingMode);
             }
-            catch (Exception ex) when (ex is TlumachException || ex is FormatException || ex is System.Text.Json.JsonException || ex is System.Xml.XmlException)
-            {
-                // The file was parsed before without an error, so this does not happen; without
-                // places the messages still stand
-                return positions;
-            }
             finally
             {
                 BaseParser.PopulateKeyLocations = populateKeyLocations;
