@@ -113,15 +113,16 @@ namespace Tlumach.Base
         }
 
         /// <summary>
-        /// Makes an entry from a text as written, resolving its escapes in the escaping modes.
+        /// Makes an entry from a text as written, resolving its escapes in the escaping modes; the
+        /// place of its key is kept only while <see cref="PopulateKeyLocations"/> is on.
         /// </summary>
         protected static TranslationEntry CreateEntry(string key, string text, TextFormat? textProcessingMode, (int Line, int Column) position)
         {
             string resolved = textProcessingMode == TextFormat.DotNet || textProcessingMode == TextFormat.Arb ? TextTemplate.Unescape(text) : text;
             return new TranslationEntry(key, resolved, resolved == text ? null : text)
             {
-                LineNumber = position.Line,
-                ColumnNumber = position.Column,
+                LineNumber = PopulateKeyLocations ? position.Line : 0,
+                ColumnNumber = PopulateKeyLocations ? position.Column : 0,
             };
         }
 

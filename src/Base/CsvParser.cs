@@ -41,7 +41,7 @@ namespace Tlumach.Base
                 string key = row[0].Text.Trim();
                 if (key.Length > 0 && column < row.Count && row[column].Text.Length > 0)
                 {
-                    translation[key] = CreateEntry(key, row[column].Text, textProcessingMode, PopulateKeyLocations ? (row[0].Line, row[0].Column) : (0, 0));
+                    translation[key] = CreateEntry(key, row[column].Text, textProcessingMode, (row[0].Line, row[0].Column));
                 }
             }
 

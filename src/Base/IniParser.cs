@@ -51,7 +51,7 @@ namespace Tlumach.Base
 
                 string key = trimmed.Substring(0, equals).Trim();
                 key = section.Length > 0 ? section + "." + key : key;
-                translation.TryAdd(key, CreateEntry(key, trimmed.Substring(equals + 1).Trim(), textProcessingMode, PopulateKeyLocations ? (i + 1, column) : (0, 0)));
+                translation.TryAdd(key, CreateEntry(key, trimmed.Substring(equals + 1).Trim(), textProcessingMode, (i + 1, column)));
             }
 
             return translation;

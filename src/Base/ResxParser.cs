@@ -32,7 +32,7 @@ namespace Tlumach.Base
                 }
 
                 IXmlLineInfo at = name;
-                translation.TryAdd(name.Value, CreateEntry(name.Value, data.Element("value")?.Value ?? string.Empty, textProcessingMode, PopulateKeyLocations ? (at.LineNumber, at.LinePosition) : (0, 0)));
+                translation.TryAdd(name.Value, CreateEntry(name.Value, data.Element("value")?.Value ?? string.Empty, textProcessingMode, (at.LineNumber, at.LinePosition)));
             }
 
             return translation;

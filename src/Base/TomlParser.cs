@@ -60,7 +60,7 @@ namespace Tlumach.Base
                 {
                     string key = prefix + KeyName(item.Key);
                     TextPosition start = item.Key.Span.Start;
-                    translation.TryAdd(key, CreateEntry(key, value.Value ?? string.Empty, textProcessingMode, PopulateKeyLocations ? (start.Line + 1, start.Column + 1) : (0, 0)));
+                    translation.TryAdd(key, CreateEntry(key, value.Value ?? string.Empty, textProcessingMode, (start.Line + 1, start.Column + 1)));
                 }
             }
         }

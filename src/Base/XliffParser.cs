@@ -48,7 +48,7 @@ namespace Tlumach.Base
                 if (id is not null && text.Length > 0)
                 {
                     IXmlLineInfo at = id;
-                    translation[id.Value] = CreateEntry(id.Value, text, textProcessingMode, PopulateKeyLocations ? (at.LineNumber, at.LinePosition) : (0, 0));
+                    translation[id.Value] = CreateEntry(id.Value, text, textProcessingMode, (at.LineNumber, at.LinePosition));
                 }
             }
 
