@@ -47,13 +47,13 @@ namespace Tlumach.Validation
 			if (unexpected)
 				return new TemplateProblem(p, false);
 
-			if (textProcessingMode == TextFormat.DotNet)
+			if (textProcessingMode == TextFormat.DotNet || textProcessingMode == TextFormat.DotNetNoEscaping)
 			{
-				// In DotNet mode, ICU argument syntax such as "{n, plural" fails whatever value is
+				// In the DotNet modes, ICU argument syntax such as "{n, plural" fails whatever value is
 				// passed, so the failure is definite.
 				if (IcuArgument.IsMatch(raw))
 					return new TemplateProblem(
-						p + " ICU messages (plural, select, number, date, and time arguments) are processed only in the Arb and ArbNoEscaping text processing modes; in the DotNet mode, formatting this text with any value fails.",
+						p + " ICU messages (plural, select, number, date, and time arguments) are processed only in the Arb and ArbNoEscaping text processing modes; in the DotNet modes, formatting this text with any value fails.",
 						true);
 				// If every placeholder formats as a string, the failure comes from the assumed
 				// sample type, not from the text itself.
@@ -63,7 +63,7 @@ namespace Tlumach.Validation
 						p + " Formatting this text fails with a value of the type assumed by the check; check that the format suits the type of the value that the application passes.",
 						false);
 			}
-			// Reached in the Arb modes, or in DotNet mode when string values also fail.
+			// Reached in the Arb modes, or in the DotNet modes when string values also fail.
 			return new TemplateProblem(p, true);
 		}
 

@@ -20,15 +20,17 @@ namespace Tlumach.Validation.Tests
         public void ChecksDotNetPlaceholders()
         {
             using TestFolder folder = new TestFolder();
-            Dictionary<string, ValidationMessage> messages = Check(folder, "DotNet", "app.arb",
-                "{\n \"ok\": \"{0} of {name,-5:N2} {{x}}\",\n \"open\": \"Hello {0\",\n \"d\": \"{0:D}\", \"@d\": { \"placeholders\": { \"0\": { \"type\": \"double\" } } },\n"
-                + " \"icu\": \"{n, plural, one{# item} other{# items}}\"\n}");
+            string arb = "{\n \"ok\": \"{0} of {name,-5:N2} {{x}}\",\n \"open\": \"Hello {0\",\n \"d\": \"{0:D}\", \"@d\": { \"placeholders\": { \"0\": { \"type\": \"double\" } } },\n"
+                + " \"icu\": \"{n, plural, one{# item} other{# items}}\"\n}";
+            Dictionary<string, ValidationMessage> messages = Check(folder, "DotNet", "app.arb", arb);
 
             Assert.Equal(new[] { "d", "icu", "open" }, messages.Keys.Order());
             Assert.Equal((ValidationSeverity.Error, 3, 3), (messages["open"].Severity, messages["open"].Line, messages["open"].Column));
             Assert.Equal(ValidationSeverity.Warning, messages["d"].Severity);
             Assert.Equal(ValidationSeverity.Error, messages["icu"].Severity);
             Assert.Contains("ICU", messages["icu"].Message);
+            // Without escapes, a failure with the assumed value type is still only possible
+            Assert.Equal(ValidationSeverity.Warning, Check(folder, "DotNetNoEscaping", "app.arb", arb)["d"].Severity);
         }
 
         [Fact]
