@@ -32,20 +32,20 @@ namespace Tlumach.Validation
 
 			// Every placeholder gets null here, so a failure cannot depend on value types and
 			// counts as definite unless the exception was of an unexpected type.
-			string pattern = TryProcess(entry, culture, textProcessingMode, delegate (string name, int index) { return null; }, out bool unexpected);
-			if (pattern != null)
-				return new TemplateProblem(pattern, unexpected == false);
+			string failure = TryProcess(entry, culture, textProcessingMode, delegate (string name, int index) { return null; }, out bool unexpected);
+			if (failure != null)
+				return new TemplateProblem(failure, !unexpected);
 
 			Func<string, int, object> values = BuildTypedValues(entry, raw, textProcessingMode);
 			if (values == null)
 				return null;
-			string p = TryProcess(entry, culture, textProcessingMode, values, out unexpected);
-			if (p == null)
+			string typedFailure = TryProcess(entry, culture, textProcessingMode, values, out unexpected);
+			if (typedFailure == null)
 				return null;
 			// A failure with sample values that threw an exception outside the expected types is
 			// reported as possibly value-dependent.
 			if (unexpected)
-				return new TemplateProblem(p, false);
+				return new TemplateProblem(typedFailure, false);
 
 			if (textProcessingMode == TextFormat.DotNet || textProcessingMode == TextFormat.DotNetNoEscaping)
 			{
@@ -53,18 +53,18 @@ namespace Tlumach.Validation
 				// passed, so the failure is definite.
 				if (IcuArgument.IsMatch(raw))
 					return new TemplateProblem(
-						p + " ICU messages (plural, select, number, date, and time arguments) are processed only in the Arb and ArbNoEscaping text processing modes; in the DotNet modes, formatting this text with any value fails.",
+						typedFailure + " ICU messages (plural, select, number, date, and time arguments) are processed only in the Arb and ArbNoEscaping text processing modes; in the DotNet modes, formatting this text with any value fails.",
 						true);
 				// If every placeholder formats as a string, the failure comes from the assumed
 				// sample type, not from the text itself.
-				string f = TryProcess(entry, culture, textProcessingMode, delegate (string name, int index) { return "text"; }, out unexpected);
-				if (f == null)
+				string stringFailure = TryProcess(entry, culture, textProcessingMode, delegate (string name, int index) { return "text"; }, out unexpected);
+				if (stringFailure == null)
 					return new TemplateProblem(
-						p + " Formatting this text fails with a value of the type assumed by the check; check that the format suits the type of the value that the application passes.",
+						typedFailure + " Formatting this text fails with a value of the type assumed by the check; check that the format suits the type of the value that the application passes.",
 						false);
 			}
 			// Reached in the Arb modes, or in the DotNet modes when string values also fail.
-			return new TemplateProblem(p, true);
+			return new TemplateProblem(typedFailure, true);
 		}
 
 		private static Func<string, int, object> BuildTypedValues(TranslationEntry entry, string text, TextFormat textProcessingMode)
