@@ -386,8 +386,7 @@ namespace Tlumach.Validation
                 bool isDefaultFile = candidate.Origin == TranslationFileOrigin.DefaultFile;
                 int messagesBefore = report.Messages.Count;
 
-                ProjectFile? item;
-                if (embeddedFiles.TryGetValue(candidate.Path, out item))
+                if (embeddedFiles.TryGetValue(candidate.Path, out ProjectFile? item))
                 {
                     // The embedding check runs even for a default file that is not parsed.
                     CheckResxEmbedding(report, candidate.Path, item, isDefaultFile && isGeneratorInput);
@@ -683,7 +682,13 @@ namespace Tlumach.Validation
             string candidate = stem.Substring(defaultStem.Length + 1);
             // locale is set only on success and otherwise stays empty. It is kept as written, not
             // normalized, which is why the grouping of conventional files ignores case.
-            return CultureNames.TryGetCulture(candidate, out _) ? (locale = candidate) is not null : false;
+            if (!CultureNames.TryGetCulture(candidate, out _))
+            {
+                return false;
+            }
+
+            locale = candidate;
+            return true;
         }
 
         // A culture-specific translation manager in the folder of the default file does not load a
@@ -920,10 +925,8 @@ namespace Tlumach.Validation
 
             if (notInDefaultFile.Count > 0)
             {
-                List<TranslationEntry> extras = notInDefaultFile.OrderBy(e =>
-                {
-                    return positions.TryGetValue(e.Key, out (int Line, int Column) position) ? position : (int.MaxValue, 0);
-                }).ThenBy(e => e.Key, StringComparer.OrdinalIgnoreCase).ToList();
+                List<TranslationEntry> extras = notInDefaultFile.OrderBy(e => positions.TryGetValue(e.Key, out (int Line, int Column) position) ? position : (int.MaxValue, 0))
+                    .ThenBy(e => e.Key, StringComparer.OrdinalIgnoreCase).ToList();
                 // All extra keys go into one message placed at the first of them; an unlocated key
                 // leaves the position at (0, 0).
                 positions.TryGetValue(extras[0].Key, out (int Line, int Column) at);
